@@ -1,0 +1,52 @@
+using UnityEngine;
+
+public class TrainShooting : MonoBehaviour
+{
+    Transform firePoint;
+
+    [SerializeField] int playerNumber = 1;
+    [SerializeField] GameObject bulletPrefab;
+    [SerializeField] float bulletSpeed = 20f;
+
+    float timeSpawnBullet;
+
+    [SerializeField] GameBehaviour gameBehaviour;
+
+    private void Start()
+    {
+        Quaternion propulsion = Quaternion.LookRotation(Vector3.forward, transform.position - transform.position);
+
+        firePoint = transform;
+    }
+
+    private void Update()
+    {
+        // Counts time since the last shot. Shots are allowed only after more than 1.5 seconds.
+        timeSpawnBullet = timeSpawnBullet + Time.deltaTime;
+
+        if (gameBehaviour.gameHasStarted == true && gameBehaviour.gameHasEnded == false 
+            && Input.GetButtonDown("Player_" + playerNumber.ToString() + "_Shoot") && timeSpawnBullet > 1.5f)
+        {
+            Shoot();
+
+            timeSpawnBullet = 0;
+        }
+    }
+
+    void Shoot()
+    {
+        GameObject bullet = Instantiate(bulletPrefab, transform.position, Quaternion.identity);
+        bullet.GetComponent<Rigidbody>().AddForce(firePoint.forward * bulletSpeed, ForceMode.Impulse);
+
+        // Uses the quaternion's x and y components as if they were angles in degrees.
+        bullet.transform.eulerAngles = new Vector3(firePoint.transform.rotation.x, firePoint.transform.rotation.y, -90);
+    }
+
+    /// <summary>
+    /// Any collision with this object destroys the whole GameObject it sits on.
+    /// </summary>
+    private void OnCollisionEnter(Collision collision)
+    {
+        Destroy(gameObject);
+    }
+}
