@@ -124,9 +124,8 @@ public class TrainBehaviour : MonoBehaviour
         if (other.gameObject.tag == "AddAWagon")
         {
             nbrPasses = nbrPasses++;
-            // Caps the count at 7 before AddAWagon uses it. Only indices 0 to 5 are switched on
-            // there.
-            if (activatedWagonsNumber < 7)
+            // Caps the count at the number of wagons before AddAWagon uses it.
+            if (activatedWagonsNumber < trainWagons.Length)
             {
                 activatedWagonsNumber = activatedWagonsNumber + 1;
             }
@@ -377,14 +376,14 @@ public class TrainBehaviour : MonoBehaviour
             {
                 currentWaypointIndex = currentWaypointIndex - 1;
 
+                // Wraps to the last waypoint once the index passes 0.
+                if (currentWaypointIndex < 0)
+                {
+                    currentWaypointIndex = waypointsList.Count - 1;
+                }
+
                 transform.LookAt(waypointsList[currentWaypointIndex].transform);
                 transform.Rotate(new Vector3(-90, 0, 0));
-            }
-
-            // Wraps to the last waypoint once the index reaches 0.
-            if (currentWaypointIndex <= 0)
-            {
-                currentWaypointIndex = waypointsList.Count - 1;
             }
         }
     }

@@ -38,8 +38,7 @@ public class TrainShooting : MonoBehaviour
         GameObject bullet = Instantiate(bulletPrefab, transform.position, Quaternion.identity);
         bullet.GetComponent<Rigidbody>().AddForce(firePoint.forward * bulletSpeed, ForceMode.Impulse);
 
-        // Uses the quaternion's x and y components as if they were angles in degrees.
-        bullet.transform.eulerAngles = new Vector3(firePoint.transform.rotation.x, firePoint.transform.rotation.y, -90);
+        bullet.transform.eulerAngles = new Vector3(firePoint.transform.eulerAngles.x, firePoint.transform.eulerAngles.y, -90);
     }
 
     /// <summary>
