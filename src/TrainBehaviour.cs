@@ -123,7 +123,7 @@ public class TrainBehaviour : MonoBehaviour
     {
         if (other.gameObject.tag == "AddAWagon")
         {
-            nbrPasses = nbrPasses++;
+            nbrPasses++;
             // Caps the count at the number of wagons before AddAWagon uses it.
             if (activatedWagonsNumber < trainWagons.Length)
             {
@@ -134,9 +134,8 @@ public class TrainBehaviour : MonoBehaviour
 
         if (other.gameObject.tag == "SubstractAWagon")
         {
-            nbrPasses = nbrPasses--;
-            // A shield keeps the count unchanged, so a gate then hides the wagon at the current
-            // count.
+            nbrPasses--;
+            // A shield keeps the count unchanged, and LoseAWagon then hides no wagon.
             if (isItInvulnerable == false && activatedWagonsNumber > 0)
             {
                 activatedWagonsNumber = activatedWagonsNumber - 1;
@@ -252,6 +251,7 @@ public class TrainBehaviour : MonoBehaviour
             && isItInvulnerable == false && hasReceivedABullet == true && trainWagons[activatedWagonsNumber].activeInHierarchy)
         {
             trainWagons[activatedWagonsNumber].GetComponent<Renderer>().enabled = false;
+            trainWagons[activatedWagonsNumber].GetComponent<BoxCollider>().enabled = false;
         }
     }
 
