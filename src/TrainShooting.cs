@@ -14,8 +14,6 @@ public class TrainShooting : MonoBehaviour
 
     private void Start()
     {
-        Quaternion propulsion = Quaternion.LookRotation(Vector3.forward, transform.position - transform.position);
-
         firePoint = transform;
     }
 
